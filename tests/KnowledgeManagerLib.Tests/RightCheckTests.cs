@@ -7,11 +7,11 @@ namespace KnowledgeManagerLib.Tests
         [Fact]
         public void CreatorMayDeleteAndManageRights()
         {
-            Host.SignIn(5, "zhang");
+            Host.Reset();
             KnowledgeUserRight right = new KnowledgeUserRight();
-            Assert.True(right.IsDelRight(1, 5, false));
-            Assert.False(right.IsDelRight(1, 6, false));
-            Assert.True(right.IsPowerRight(5));
+            Assert.True(right.IsDelRight(1, 2, false));
+            Assert.False(right.IsDelRight(1, 3, false));
+            Assert.True(right.IsPowerRight(2));
         }
     }
 }
