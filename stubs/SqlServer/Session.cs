@@ -347,6 +347,7 @@ namespace SqlServer
                 case "decimal":
                 case "numeric":
                 case "money":
+                    return "DECIMAL";
                 case "float":
                 case "real":
                     return "FLOAT";

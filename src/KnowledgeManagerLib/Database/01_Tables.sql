@@ -90,7 +90,7 @@ CREATE TABLE System_RoleUser (
 )
 
 CREATE TABLE System_File (
-    ID bigint NULL,
+    ID bigint identity(1,1) primary key,
     FileID bigint NULL,
     FileName nvarchar(200) NULL,
     URL nvarchar(500) NULL,
