@@ -1,6 +1,7 @@
 // 厂商框架 COSystemLib 的替身（stand-in），按本库的调用写成。
 using System.Data;
 using System.Diagnostics;
+using System.Web;
 using COSystemLib.Base;
 
 namespace COSystemLib
@@ -77,9 +78,27 @@ namespace COSystemLib
             Parameters.clareParameters();
             if (record)
             {
-                Trace.WriteLine(operatorType + " " + TableName + ": " + (code.Code < 0 ? code.Message : rows + " row(s)"), "COSystemLib");
+                Record(operatorType + " " + TableName + ": " + (code.Code < 0 ? code.Message : rows + " row(s)"));
             }
             return code.Code < 0 ? code.Code : rows;
+        }
+
+        /// <summary>
+        /// 写入 Trace。不在 ASP.NET 宿主中时，Mono 的 System.Web 在有 HttpContext.Current 的情况下首次读取诊断配置会抛出
+        /// NullReferenceException，所以写 Trace 时暂时移开 HttpContext.Current，配置按应用程序的配置文件读取
+        /// </summary>
+        private static void Record(string message)
+        {
+            HttpContext context = HttpContext.Current;
+            HttpContext.Current = null;
+            try
+            {
+                Trace.WriteLine(message, "COSystemLib");
+            }
+            finally
+            {
+                HttpContext.Current = context;
+            }
         }
     }
 }

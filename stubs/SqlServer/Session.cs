@@ -378,7 +378,6 @@ namespace SqlServer
         SqliteCommand Command(Emitter emitter)
         {
             SqliteCommand command = new SqliteCommand(emitter.Sql, connection);
-            if (Environment.GetEnvironmentVariable("SQLDEBUG") != null) Console.Error.WriteLine(emitter.Sql);
             for (int i = 0; i < emitter.Args.Count; i++)
             {
                 command.Parameters.Add(new SqliteParameter("@p" + i, emitter.Args[i]));
