@@ -174,10 +174,6 @@ namespace SqlServer
                 case "yy":
                 case "year":
                     return (long)(b.Year - a.Year);
-                case "mm":
-                case "m":
-                case "month":
-                    return (long)((b.Year - a.Year) * 12 + b.Month - a.Month);
                 case "dd":
                 case "d":
                 case "day":
@@ -232,19 +228,16 @@ namespace SqlServer
     }
 
     /// <summary>
-    /// CHARINDEX(find, s[, start])：从 1 起的位置，找不到为 0
+    /// CHARINDEX(find, s)：从 1 起的位置，找不到为 0
     /// </summary>
-    [SqliteFunction(Name = "tsql_charindex", Arguments = -1, FuncType = FunctionType.Scalar)]
+    [SqliteFunction(Name = "tsql_charindex", Arguments = 2, FuncType = FunctionType.Scalar)]
     internal class TSqlCharIndex : SqliteFunction
     {
         public override object Invoke(object[] args)
         {
             if (args[0] is DBNull || args[1] is DBNull) return null;
             string find = System.Convert.ToString(args[0], CultureInfo.InvariantCulture);
-            string s = System.Convert.ToString(args[1], CultureInfo.InvariantCulture);
-            int start = args.Length > 2 ? Math.Max(1, System.Convert.ToInt32(args[2])) : 1;
-            if (start > s.Length) return 0L;
-            return (long)(s.IndexOf(find, start - 1, StringComparison.OrdinalIgnoreCase) + 1);
+            return (long)(System.Convert.ToString(args[1], CultureInfo.InvariantCulture).IndexOf(find, StringComparison.OrdinalIgnoreCase) + 1);
         }
     }
 }
