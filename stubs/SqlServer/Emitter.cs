@@ -268,10 +268,6 @@ namespace SqlServer
                 Emit(((SelectSetVariable)f).Expression);
                 Append(" AS \"\"");
             }
-            else if (f is VariableTableReference || f is OffsetClause || f is FetchType)
-            {
-                throw new SqlServerException("The SQL Server stand-in does not support " + f.GetType().Name + ".");
-            }
             else
             {
                 return false;

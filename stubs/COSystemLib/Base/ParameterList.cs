@@ -56,13 +56,8 @@ namespace COSystemLib.Base
             switch (type)
             {
                 case SqlDbType.BigInt: return Convert.ToInt64(number, inv);
-                case SqlDbType.Int: case SqlDbType.SmallInt: case SqlDbType.TinyInt: return Convert.ToInt32(number, inv);
-                case SqlDbType.Bit: return Convert.ToInt32(number, inv) == 0 ? 0 : 1;
-                case SqlDbType.Decimal: case SqlDbType.Money: return Convert.ToDecimal(number, inv);
-                case SqlDbType.Float: return Convert.ToDouble(number, inv);
-                case SqlDbType.DateTime: case SqlDbType.Date: return Convert.ToDateTime(value);
-                case SqlDbType.VarChar: case SqlDbType.NVarChar: case SqlDbType.Char:
-                case SqlDbType.NChar: case SqlDbType.Text: case SqlDbType.NText:
+                case SqlDbType.Int: return Convert.ToInt32(number, inv);
+                case SqlDbType.VarChar: case SqlDbType.NVarChar:
                     string text = Convert.ToString(value, inv);
                     return size > 0 && text.Length > size ? text.Substring(0, size) : text;
                 default:
