@@ -39,7 +39,7 @@ namespace KnowledgeExample
 
             foreach (DataRow row in document.queryDocument(null).Rows)
             {
-                Console.WriteLine("{0}  {1}  {2}", row["KnowledgeCode"], row["Title"], row["isread"]);
+                Console.WriteLine("{0}  {1}", row["KnowledgeCode"], row["Title"]);
             }
             Console.WriteLine("目录 5 中已阅读的文档数：" + document.countNew("5", "2"));
         }

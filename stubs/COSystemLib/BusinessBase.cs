@@ -64,10 +64,6 @@ namespace COSystemLib
 
         private int Submit(OperatorType operatorType, bool record)
         {
-            if (operatorType == OperatorType.Select)
-            {
-                return submit("SELECT * FROM " + TableName + Parameters.Where, operatorType);
-            }
             var names = Parameters.Names;
             string sql = operatorType == OperatorType.INSERT
                 ? "INSERT INTO " + TableName + " ([" + string.Join("],[", names) + "]) VALUES (@" + string.Join(",@", names) + ")"

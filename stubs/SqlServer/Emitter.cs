@@ -299,7 +299,6 @@ namespace SqlServer
                     break;
             }
             Append(name + "(");
-            if (call.UniqueRowFilter == UniqueRowFilter.Distinct) Append("DISTINCT ");
             EmitList(call.Parameters);
             Append(")");
             if (call.OverClause != null)

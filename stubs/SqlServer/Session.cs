@@ -83,38 +83,35 @@ namespace SqlServer
         }
 
         /// <summary>
-        /// 依次执行语句；遇到 RETURN 返回 false
+        /// 依次执行语句
         /// </summary>
-        public bool Run(IList<TSqlStatement> statements, Scope scope)
+        public void Run(IList<TSqlStatement> statements, Scope scope)
         {
             foreach (TSqlStatement statement in statements)
             {
-                if (!Run(statement, scope)) return false;
+                Run(statement, scope);
             }
-            return true;
         }
 
-        bool Run(TSqlStatement statement, Scope scope)
+        void Run(TSqlStatement statement, Scope scope)
         {
             if (statement is BeginEndBlockStatement)
-                return Run(((BeginEndBlockStatement)statement).StatementList.Statements, scope);
-            if (statement is IfStatement)
+                Run(((BeginEndBlockStatement)statement).StatementList.Statements, scope);
+            else if (statement is IfStatement)
             {
                 IfStatement test = (IfStatement)statement;
-                if (Test(test.Predicate, scope)) return Run(test.ThenStatement, scope);
-                return test.ElseStatement == null || Run(test.ElseStatement, scope);
+                if (Test(test.Predicate, scope)) Run(test.ThenStatement, scope);
+                else if (test.ElseStatement != null) Run(test.ElseStatement, scope);
             }
-            if (statement is WhileStatement)
+            else if (statement is WhileStatement)
             {
                 WhileStatement loop = (WhileStatement)statement;
                 while (Test(loop.Predicate, scope))
                 {
-                    if (!Run(loop.Statement, scope)) return false;
+                    Run(loop.Statement, scope);
                 }
-                return true;
             }
-            if (statement is ReturnStatement) return false;
-            if (statement is DeclareVariableStatement)
+            else if (statement is DeclareVariableStatement)
             {
                 foreach (DeclareVariableElement element in ((DeclareVariableStatement)statement).Declarations)
                 {
@@ -147,7 +144,6 @@ namespace SqlServer
             else if (statement is CreateFunctionStatement)
                 SqlServerHost.Functions[((CreateFunctionStatement)statement).Name.BaseIdentifier.Value] = (CreateFunctionStatement)statement;
             else Unsupported(statement);
-            return true;
         }
 
         static void Unsupported(TSqlFragment fragment)
@@ -340,20 +336,11 @@ namespace SqlServer
             {
                 case "bigint":
                 case "int":
-                case "smallint":
-                case "tinyint":
                 case "bit":
                     return "INTEGER";
                 case "decimal":
-                case "numeric":
-                case "money":
                     return "DECIMAL";
-                case "float":
-                case "real":
-                    return "FLOAT";
                 case "datetime":
-                case "date":
-                case "smalldatetime":
                     return "DATETIME";
                 default:
                     return "TEXT COLLATE NOCASE";

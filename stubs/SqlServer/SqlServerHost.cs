@@ -93,9 +93,8 @@ namespace SqlServer
         static string TypeOf(object value)
         {
             if (value is long) return "bigint";
-            if (value is int || value is short || value is byte) return "int";
-            if (value is bool) return "bit";
-            if (value is decimal || value is double || value is float) return "float";
+            if (value is int) return "int";
+            if (value is decimal || value is double) return "float";
             if (value is DateTime) return "datetime";
             return "nvarchar(max)";
         }

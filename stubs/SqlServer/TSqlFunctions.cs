@@ -23,8 +23,6 @@ namespace SqlServer
             {
                 case "bigint":
                 case "int":
-                case "smallint":
-                case "tinyint":
                 case "bit":
                     if (value is string)
                     {
@@ -37,14 +35,9 @@ namespace SqlServer
                     }
                     return System.Convert.ToInt64(Math.Truncate(System.Convert.ToDouble(value, CultureInfo.InvariantCulture)));
                 case "decimal":
-                case "numeric":
-                case "money":
                 case "float":
-                case "real":
                     return ToNumber(value, baseType);
                 case "datetime":
-                case "date":
-                case "smalldatetime":
                     return ToDate(value).ToString(DateFormat, CultureInfo.InvariantCulture);
                 default:
                     string text = ToText(value, style);
@@ -74,9 +67,10 @@ namespace SqlServer
         public static DateTime ToDate(object value)
         {
             if (value is DateTime) return (DateTime)value;
-            if (value is long || value is double) return new DateTime(1900, 1, 1).AddDays(System.Convert.ToDouble(value));
             DateTime d;
             string s = value.ToString().Trim();
+            // SQL Server 把 '' 存为 1900-01-01
+            if (s.Length == 0) return new DateTime(1900, 1, 1);
             if (DateTime.TryParse(s, CultureInfo.CurrentCulture, DateTimeStyles.None, out d)
                 || DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out d))
                 return d;
@@ -100,9 +94,8 @@ namespace SqlServer
         {
             if (value == null || value is DBNull) return DBNull.Value;
             if (value is DateTime) return ((DateTime)value).ToString(DateFormat, CultureInfo.InvariantCulture);
-            if (value is bool) return (bool)value ? 1L : 0L;
-            if (value is int || value is short || value is byte || value is long) return System.Convert.ToInt64(value);
-            if (value is decimal || value is float) return System.Convert.ToDouble(value);
+            if (value is int) return System.Convert.ToInt64(value);
+            if (value is decimal) return System.Convert.ToDouble(value);
             return value;
         }
 

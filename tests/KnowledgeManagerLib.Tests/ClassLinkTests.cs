@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using Xunit;
 
@@ -82,7 +83,7 @@ namespace KnowledgeManagerLib.Tests
             Assert.Equal(100, link.delete(FirstId(link.QueryCatalogRight("2")), "2"));
             Assert.Single(link.QueryCatalogRight("1").Rows);
             Assert.Empty(link.QueryCatalogRight("2").Rows);
-            Assert.Equal(3L, link.QueryCatalogRight("3").Rows[0]["PermissionID"]);
+            Assert.Equal(3, Convert.ToInt64(link.QueryCatalogRight("3").Rows[0]["PermissionID"]));
             Assert.Single(link.QueryCatalogRight("3").Rows);
             Assert.Single(link.QueryCatalogRight("4").Rows);
         }

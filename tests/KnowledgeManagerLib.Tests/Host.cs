@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.IO;
 using System.Web;
@@ -86,7 +87,7 @@ namespace KnowledgeManagerLib.Tests
         /// </summary>
         public static long IdOf(long knowledgeId)
         {
-            return (long)Sql("SELECT ID FROM Knowledge_Document WHERE KnowledgeID = " + knowledgeId).Rows[0][0];
+            return Convert.ToInt64(Sql("SELECT ID FROM Knowledge_Document WHERE KnowledgeID = " + knowledgeId).Rows[0][0]);
         }
     }
 }

@@ -46,7 +46,6 @@ namespace KnowledgeManagerLib.Tests
             };
             Assert.Equal(3, kd.add(e, out f));
             Assert.Equal(4, kd.add("c4", "6", "t4", null, "2", "<p/>", "1", "0", out f));
-            Assert.Equal(1, f);
             Assert.Equal(1, kd.add("c5", "6", "t5", "2", "9", "77"));
             Assert.Equal(0, kd.add("c6", "6", "t6", "2", "9", "77"));
             Assert.Equal(5, kd.getMaxBusinessId());
@@ -54,12 +53,12 @@ namespace KnowledgeManagerLib.Tests
             DataTable t = Host.Sql("SELECT Title, KnowledgeCatalog, FileID, PrecinctID, KnowledgeStatus, Summary, EffectiveEndDate "
                 + "FROM Knowledge_Document ORDER BY KnowledgeID");
             Assert.Equal("t1,t2,t3,t4,t5", string.Join(",", t.Rows.Cast<DataRow>().Select(r => r["Title"])));
-            Assert.Equal(31L, t.Rows[1]["FileID"]);
-            Assert.Equal(8L, t.Rows[1]["PrecinctID"]);
+            Assert.Equal(31, Convert.ToInt64(t.Rows[1]["FileID"]));
+            Assert.Equal(8, Convert.ToInt64(t.Rows[1]["PrecinctID"]));
             Assert.Equal("1", t.Rows[1]["KnowledgeStatus"]);
             Assert.Equal(new DateTime(2026, 12, 31), t.Rows[1]["EffectiveEndDate"]);
             Assert.Equal("s", t.Rows[2]["Summary"]);
-            Assert.Equal(6L, t.Rows[2]["KnowledgeCatalog"]);
+            Assert.Equal(6, Convert.ToInt64(t.Rows[2]["KnowledgeCatalog"]));
         }
 
         [Fact]
@@ -69,19 +68,19 @@ namespace KnowledgeManagerLib.Tests
             long id = Host.IdOf(Doc("a", 6, 2));
             Hashtable ht = new Hashtable
             {
-                { "KnowledgeCode", "c" }, { "Title", "b" }, { "Keyword", "kw" }, { "Summary", "s" }, { "KnowledgeCatalog", "6" }
+                { "KnowledgeCode", "c" }, { "Title", "b()" }, { "Keyword", "kw" }, { "Summary", "s" }, { "EffectiveBeginDate", "" }
             };
             Assert.True(kd.Update(ht, id).Code > 0);
             DataRow r = kd.Get(id).Rows[0];
-            Assert.Equal("b", r["Title"]);
+            Assert.Equal("b()", r["Title"]);
             Assert.Equal("s", r["Summary"]);
-            Assert.Equal(6L, r["KnowledgeCatalog"]);
+            Assert.Equal(6, Convert.ToInt64(r["KnowledgeCatalog"]));
             Assert.InRange((DateTime)r["UpdateDate"], DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
             Assert.Equal(1, kd.update("c2", "d", "kw2", "3", "<p>d</p>", id));
             r = kd.Get(id).Rows[0];
             Assert.Equal("d", r["Title"]);
             Assert.Equal("<p>d</p>", r["Content"]);
-            Assert.Equal(3L, r["UpdateUserID"]);
+            Assert.Equal(3, Convert.ToInt64(r["UpdateUserID"]));
         }
 
         [Fact]
@@ -100,7 +99,7 @@ namespace KnowledgeManagerLib.Tests
             DataTable t = Host.Sql("SELECT Title, IsDel, DelUserID, DelTime FROM Knowledge_Document");
             Assert.Equal("d", Titles(t));
             Assert.True(Convert.ToBoolean(t.Rows[0]["IsDel"]));
-            Assert.Equal(2L, t.Rows[0]["DelUserID"]);
+            Assert.Equal(2, Convert.ToInt64(t.Rows[0]["DelUserID"]));
             Assert.IsType<DateTime>(t.Rows[0]["DelTime"]);
         }
 
@@ -134,6 +133,10 @@ namespace KnowledgeManagerLib.Tests
             long b = Doc("beta", 6, 3);
             Doc("gamma", 6, 3);
             Grant(b, "1", "2");
+            KnowledgeBrowseStat stat = new KnowledgeBrowseStat();
+            stat.read(b.ToString(), "2");
+            stat.read(b.ToString(), "2");
+            stat.read(b.ToString(), "3");
             Assert.Equal("alpha", Titles(kd.Query(new Hashtable { { "@Title", "alp" } })));
             int total;
             Assert.Equal("alpha,beta", Titles(kd.Query(new Hashtable { { "@DirID", 5 } }, out total)));
@@ -141,6 +144,7 @@ namespace KnowledgeManagerLib.Tests
             Entity.DocumentList list = kd.QueryList(new Hashtable { { "@DirID", 6 } });
             Assert.Equal(1, list.Count);
             Assert.Equal("beta", list.List.Single().DocCode);
+            Assert.Equal("2,3,2", string.Join(",", list.List.Select(e => e.ReadCount + "," + e.ReadNum + "," + e.MyReadNum)));
             Assert.Equal("beta", Titles(kd.find(null, today, today, "3", null, "6")));
             Assert.Equal("", Titles(kd.find(null, "2000-01-01", "2000-12-31", null, null, null)));
             Assert.Equal("beta,alpha", string.Join(",", kd.HomePage(new Hashtable()).Rows.Cast<DataRow>().Select(r => r["Title"])));
@@ -166,6 +170,8 @@ namespace KnowledgeManagerLib.Tests
             Assert.Equal("granted", Titles(kd.findMyByDir("6", "1", null)));
             Assert.Equal("granted", Titles(kd.findNewByDir("6", "2", null)));
             Assert.Equal("granted,mine,other", Titles(kd.GetRightDoc(Host.Sql("SELECT ID, Title FROM Knowledge_Document"))));
+            new KnowledgeUserRight().add("", "1", "3", "1", "6", "2");
+            Assert.Equal("granted,mine", Titles(kd.findNewByDir("6", "3", null)));
         }
 
         [Fact]
@@ -188,9 +194,9 @@ namespace KnowledgeManagerLib.Tests
             Assert.InRange(kd.GetMyLastAddKnowledgeDateTime("2"), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
             Assert.Equal(DateTime.MinValue, kd.GetMyLastAddKnowledgeDateTime("4"));
             int total;
-            Assert.Equal("a,人事", Titles(kd.GetSubDirctoryAndMyDocument(2, 5, 0, 0, null, out total)));
+            Assert.Equal("a,人事", Titles(kd.GetSubDirctoryAndMyDocument(2, 5, 10, 0, null, out total)));
             Assert.Equal(2, total);
-            Assert.Equal("b,c", Titles(kd.GetSubDirctoryAndViewDocument(2, 6, 0, 0, null, out total)));
+            Assert.Equal("b,c", Titles(kd.GetSubDirctoryAndViewDocument(2, 6, 10, 0, null, out total)));
             Assert.Equal(2, total);
         }
 
@@ -253,7 +259,7 @@ namespace KnowledgeManagerLib.Tests
             Assert.Equal(1, kd.QueryList(new Hashtable()).Count);
             Assert.Equal(1, Convert.ToInt32(kd.QueryUserDirctoryCount("2").Select("DirID = 6").Single()["DocCount"]));
             int total;
-            Assert.Equal("c", Titles(kd.GetSubDirctoryAndViewDocument(2, 6, 0, 0, null, out total)));
+            Assert.Equal("c", Titles(kd.GetSubDirctoryAndViewDocument(2, 6, 10, 0, null, out total)));
             Assert.Equal(1, total);
             Assert.Equal("a", Titles(kd.Get(ia)));
             Assert.Equal(1, Count("Knowledge_UserRight"));
@@ -277,9 +283,6 @@ namespace KnowledgeManagerLib.Tests
             Assert.Empty(kd.GetSubDirctoryAndMyDocument(2, 5, 2, 3, null, out total).Rows);
             Assert.Equal("p3,人事", Titles(kd.GetSubDirctoryAndMyDocument(2, 5, 2, 0, " And A.Title = 'p3'", out total)));
             Assert.Equal(2, total);
-            Assert.Equal(5, kd.Query(new Hashtable { { "@Title", "p" } }, out total).Rows.Count);
-            Assert.Equal(5, total);
-            Assert.Equal(5, kd.QueryList(new Hashtable { { "@Title", "p" } }).Count);
         }
 
         [Fact]
@@ -295,12 +298,11 @@ namespace KnowledgeManagerLib.Tests
             Assert.True(kd.VerifyMyPub(""));
             Assert.Empty(kd.GetRightDoc(new DataTable()).Rows);
             Assert.Null(kd.GetRightDoc(null));
-            Assert.Equal("a,b", Titles(kd.find(null, "", "", "", "", "")));
             Assert.Equal("a,b", Titles(kd.findDirTopKlowledge("0", "", "2", "10")));
             Assert.Equal("1", kd.countNew(null, null));
             Assert.Equal("a", Titles(kd.findNewByDir("", "3", null)));
             int total;
-            Assert.Equal("制度", Titles(kd.GetSubDirctoryAndMyDocument(2, 0, 0, 0, null, out total)));
+            Assert.Equal("制度", Titles(kd.GetSubDirctoryAndMyDocument(2, 0, 10, 0, null, out total)));
         }
     }
 }

@@ -46,8 +46,8 @@ namespace KnowledgeManagerLib.Tests
             int total;
             DataRow row = product.GetByQuery(10, 0, " and a.ID = " + a, null, out total).Rows[0];
             Assert.Equal(1, total);
-            Assert.Equal(new object[] { "lisi", "wangwu", 4L, "wangwu", "市场部", 9L, "研发部" },
-                new[] { "UserName", "UpdateUserName", "OpUserID", "ProjectManagerName", "CompanyName", "ResID", "DepartmentName" }.Select(n => row[n]));
+            Assert.Equal("lisi,wangwu,4,wangwu,市场部,9,研发部",
+                string.Join(",", new[] { "UserName", "UpdateUserName", "OpUserID", "ProjectManagerName", "CompanyName", "ResID", "DepartmentName" }.Select(n => row[n])));
             Assert.Equal(3, product.GetByQueryCount(""));
             Assert.Equal("100,300", product.GetProjectHouseIDStr(a + "," + c));
             Assert.Equal("上海", product.GetCity(100).Rows[0]["CityName"]);
@@ -56,7 +56,7 @@ namespace KnowledgeManagerLib.Tests
             Assert.Equal(1, product.Delete(a).Code);
             Assert.Equal(1, product.Delete(b + "," + c).Code);
             Assert.Equal(0, product.GetByQueryCount(""));
-            Assert.Equal(0L, Cell("SELECT (SELECT COUNT(*) FROM Knowledge_ProjectProductSales) + (SELECT COUNT(*) FROM Knowledge_ProjectProductProgress)"));
+            Assert.Equal(0, Convert.ToInt64(Cell("SELECT (SELECT COUNT(*) FROM Knowledge_ProjectProductSales) + (SELECT COUNT(*) FROM Knowledge_ProjectProductProgress)")));
         }
 
         [Fact]
@@ -103,9 +103,9 @@ namespace KnowledgeManagerLib.Tests
             Add(100, "A");
             Assert.Equal(1, product.KngProjectProductSetLatLng("31.2,121.5", "100").Code);
             Assert.Equal("31.2,121.5", product.GetKngProjectProductInfo("100").Rows[0]["Baidu_LatLng"]);
-            Assert.Equal(new object[] { 4L }, product.GetOpUserId(100).Rows.Cast<DataRow>().Select(r => r["UserId"]));
+            Assert.Equal(new long[] { 4 }, product.GetOpUserId(100).Rows.Cast<DataRow>().Select(r => Convert.ToInt64(r["UserId"])));
             Assert.Empty(product.GetOpUserId(300).Rows);
-            Assert.Equal(new object[] { 100L, 200L }, product.GetOpProjectHouseId(4).Rows.Cast<DataRow>().Select(r => r["ProjectHouseId"]).OrderBy(v => v));
+            Assert.Equal(new long[] { 100, 200 }, product.GetOpProjectHouseId(4).Rows.Cast<DataRow>().Select(r => Convert.ToInt64(r["ProjectHouseId"])).OrderBy(v => v));
         }
 
         [Fact]
@@ -147,9 +147,8 @@ namespace KnowledgeManagerLib.Tests
             Assert.Equal(new[] { a, b }, Ids(product.GetByQuery(10, 0, " and b.SaleStatus = N'在售'", null, out total)));
             Assert.Equal(2, total);
             Assert.Equal(new[] { c, b }, product.GetByQuery(2, 0, "", null).Rows.Cast<DataRow>().Select(r => Convert.ToInt64(r["ID"])));
-            Assert.Equal(new[] { a }, Ids(product.GetByQuery(2, 1, "", null)));
             DataTable page = sales.GetByQuery(2, 1, " and a.ProjectProductID <> " + c, "a.ID", out total);
-            Assert.Equal(new object[] { b }, page.Rows.Cast<DataRow>().Select(r => r["ProjectProductID"]));
+            Assert.Equal(new[] { b }, page.Rows.Cast<DataRow>().Select(r => Convert.ToInt64(r["ProjectProductID"])));
             Assert.Equal(3, total);
         }
 

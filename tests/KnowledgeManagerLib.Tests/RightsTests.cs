@@ -1,3 +1,5 @@
+using System;
+using System.Data;
 using Xunit;
 
 namespace KnowledgeManagerLib.Tests
@@ -6,7 +8,7 @@ namespace KnowledgeManagerLib.Tests
     {
         static long Count(string table, string where)
         {
-            return (long)Host.Sql("SELECT COUNT(*) FROM " + table + " WHERE " + where).Rows[0][0];
+            return Convert.ToInt64(Host.Sql("SELECT COUNT(*) FROM " + table + " WHERE " + where).Rows[0][0]);
         }
 
         [Fact]
@@ -87,20 +89,24 @@ namespace KnowledgeManagerLib.Tests
             Assert.Equal(100, stat.read(k, "3"));
             stat.read(k, "4");
             Assert.Equal(1, Count("Knowledge_BrowseStat", "KnowledgeID=" + k + " AND UserID=3 AND ReadCount=2"));
-            Assert.Equal(3L, Host.Sql("SELECT Reply FROM Knowledge_Document").Rows[0][0]);
+            Assert.Equal(3, Convert.ToInt64(Host.Sql("SELECT Reply FROM Knowledge_Document").Rows[0][0]));
         }
 
         [Fact]
         public void KDocumentRows()
         {
             Host.Reset();
-            Host.AddDocument("7", 5, 2);
-            Host.AddDocument("7", 5, 2);
+            Host.AddDocument(new KnowledgeDocument().getCode(), 5, 2);
+            Host.AddDocument("文档:00000009", 5, 2);
             Host.AddDocument("8", 5, 2);
             KDocument doc = new KDocument();
-            Assert.Equal(2, doc.getMaxBusinessId("7"));
+            Assert.Equal(1, doc.getMaxBusinessId("文档:00000001"));
+            Assert.Equal(0, doc.getMaxBusinessId("文档:00000003"));
+            long next = doc.getMaxBusinessId() + 1;
             Assert.Equal(1, doc.add("9", "6", "T", "kw", "2", "c", "0"));
-            long id = (long)Host.Sql("SELECT ID FROM Knowledge_Document WHERE KnowledgeCode='9'").Rows[0][0];
+            DataRow row = Host.Sql("SELECT ID, KnowledgeID FROM Knowledge_Document WHERE KnowledgeCode='9'").Rows[0];
+            Assert.Equal(next, Convert.ToInt64(row["KnowledgeID"]));
+            long id = Convert.ToInt64(row["ID"]);
             Assert.Equal(1, doc.update("9", "6", "T2", "kw", "3", "c", "0", id));
             Assert.Equal(1, Count("Knowledge_Document", "Title='T2' AND UpdateUserID=3"));
             Assert.Equal(1, doc.delete(id));
@@ -113,7 +119,7 @@ namespace KnowledgeManagerLib.Tests
             Host.Reset();
             KDocumentUser user = new KDocumentUser();
             Assert.Equal(1, user.add("1", "3", "1", "0"));
-            long id = (long)Host.Sql("SELECT ID FROM Knowledge_DocumentUser").Rows[0][0];
+            long id = Convert.ToInt64(Host.Sql("SELECT ID FROM Knowledge_DocumentUser").Rows[0][0]);
             Assert.Equal(1, user.update("1", "4", "1", "2", id));
             Assert.Equal(1, Count("Knowledge_DocumentUser", "UserID=4 AND ShareStep='2'"));
             Assert.Equal(1, user.delete(id));

@@ -449,7 +449,7 @@ Where D.KnowledgeID IN(
             sql = " select x.*,q.userName, \n case when isnull(w.readcount,0)>0 then '已阅读' when x.UserID=@UserID then '您创建' else '未阅读' end as isread, \n y.rights from knowledge_document x \n left join system_users q on x.userId=q.userId \n left join Knowledge_BrowseStat w on x.knowledgeid = w.knowledgeid and w.userid= @UserID \n";
             if (!(resultTablets == null || resultTablets.Rows.Count <= 0))
             {
-                sql = sql + " Left join ( \n select a.knowledgeId,isnull(d.id,@UserID) as userId ,isnull(d.rights,1) as rights from knowledge_document a \n left join Knowledge_UserRight d on a.knowledgeid = d.knowledgeid and d.id=@UserID \n where 1=1 ";
+                sql = sql + " Inner join ( \n select a.knowledgeId,isnull(d.id,@UserID) as userId ,isnull(d.rights,1) as rights from knowledge_document a \n left join Knowledge_UserRight d on a.knowledgeid = d.knowledgeid and d.id=@UserID \n where 1=1 ";
                 if (!(dirId == null || dirId.Equals("")))
                 {
                     sql = sql + " AND a.knowledgeCatalog =@DirID \n";

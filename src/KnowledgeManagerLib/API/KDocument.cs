@@ -25,10 +25,12 @@ namespace KnowledgeManagerLib
         public long getMaxBusinessId(string knowledgeCode)
         {
             string cmdText = " SELECT ISNULL(MAX(KnowledgeID),0) AS MaxID " +
-                " FROM "+this.TableName+" WHERE KnowledgeCode = " + SqlIdList.Clean(knowledgeCode);
+                " FROM "+this.TableName+" WHERE KnowledgeCode = @KnowledgeCode";
+            ParameterList pl = new ParameterList();
+            pl.addParameter("@KnowledgeCode", SqlDbType.VarChar, 50, knowledgeCode);
 
             DataTable dt = new DataTable();
-            DataSource.Query(cmdText, null, dt);
+            DataSource.Query(cmdText, pl, dt);
             if (dt == null || dt.Rows.Count <= 0)
             {
                 return getMaxBusinessId();
@@ -46,6 +48,7 @@ namespace KnowledgeManagerLib
             string keyword, string userID, string content, string reply)
         {
             long maxId = this.getMaxBusinessId()+1; 
+            base.Parameters.addParameter("@knowledgeID", maxId);
             base.Parameters.addParameter("@knowledgeCode", PublicFuction.CNullToStr(knowledgeCode));
             base.Parameters.addParameter("@knowledgeCatalog", knowledgeCatalog);
             base.Parameters.addParameter("@title", title);

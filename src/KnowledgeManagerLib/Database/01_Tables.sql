@@ -204,7 +204,6 @@ CREATE TABLE Wygl_Equip_EquipClassPermission (
 -- 设备分类树
 CREATE TABLE Wygl_Equip_EquipClass (
     ID bigint NULL,
-    ParentID bigint NULL,
-    ClassName nvarchar(100) NULL
+    ParentID bigint NULL
 )
 GO

@@ -107,7 +107,7 @@ BEGIN
     LEFT JOIN System_Department T ON U.DepartmentID = T.DepartmentID
     LEFT JOIN System_Directory C ON D.KnowledgeCatalog = C.DirID
     LEFT JOIN CRM_HouseInfo H ON H.ID = D.PrecinctID
-    LEFT JOIN (SELECT KnowledgeID, COUNT(*) AS ReadNum, SUM(ISNULL(ReadCount, 0)) AS ReadCount
+    LEFT JOIN (SELECT KnowledgeID, COUNT(*) AS ReadCount, SUM(ISNULL(ReadCount, 0)) AS ReadNum
         FROM Knowledge_BrowseStat GROUP BY KnowledgeID) B ON B.KnowledgeID = D.KnowledgeID
     LEFT JOIN (SELECT KnowledgeID, SUM(ISNULL(ReadCount, 0)) AS MyReadNum
         FROM Knowledge_BrowseStat WHERE UserID = @UserID GROUP BY KnowledgeID) Y ON Y.KnowledgeID = D.KnowledgeID
@@ -169,16 +169,8 @@ BEGIN
     DECLARE @sub nvarchar(max), @rows nvarchar(max), @sql nvarchar(max)
     SET @uid = CONVERT(varchar(20), ISNULL(@UserID, 0))
     SET @did = CONVERT(varchar(20), ISNULL(@DirctoryID, 0))
-    IF ISNULL(@PageSize, 0) > 0
-    BEGIN
-        SET @first = @PageSize * ISNULL(@CurrentPage, 0) + 1
-        SET @last = @PageSize * (ISNULL(@CurrentPage, 0) + 1)
-    END
-    ELSE
-    BEGIN
-        SET @first = 1
-        SET @last = 2147483647
-    END
+    SET @first = @PageSize * ISNULL(@CurrentPage, 0) + 1
+    SET @last = @PageSize * (ISNULL(@CurrentPage, 0) + 1)
 
     -- 直接子目录：祖先路径以 |@DirctoryID| 结尾；目录 0 取根目录（路径中没有编号）
     IF ISNULL(@DirctoryID, 0) > 0
@@ -225,16 +217,8 @@ BEGIN
     DECLARE @who nvarchar(max), @vis nvarchar(max), @sub nvarchar(max), @rows nvarchar(max), @sql nvarchar(max)
     SET @uid = CONVERT(varchar(20), ISNULL(@UserID, 0))
     SET @did = CONVERT(varchar(20), ISNULL(@DirctoryID, 0))
-    IF ISNULL(@PageSize, 0) > 0
-    BEGIN
-        SET @first = @PageSize * ISNULL(@CurrentPage, 0) + 1
-        SET @last = @PageSize * (ISNULL(@CurrentPage, 0) + 1)
-    END
-    ELSE
-    BEGIN
-        SET @first = 1
-        SET @last = 2147483647
-    END
+    SET @first = @PageSize * ISNULL(@CurrentPage, 0) + 1
+    SET @last = @PageSize * (ISNULL(@CurrentPage, 0) + 1)
 
     -- 权限行 R 授予该用户：所有人、本人、本部门、本人角色
     SET @who = N'(R.Type = 0 OR (R.Type = 1 AND R.ID = ' + @uid

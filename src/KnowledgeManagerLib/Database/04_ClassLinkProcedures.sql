@@ -231,9 +231,9 @@ AS
 BEGIN
     -- 子分类（递归），再加上分类本身
     WITH cte (ID) AS (
-        SELECT C.ID FROM Wygl_Equip_EquipClass C WHERE C.ParentID = @ClassID AND C.ID <> @ClassID
+        SELECT C.ID FROM Wygl_Equip_EquipClass C WHERE C.ParentID = @ClassID
         UNION ALL
-        SELECT B.ID FROM Wygl_Equip_EquipClass B INNER JOIN cte ON B.ParentID = cte.ID AND B.ID <> @ClassID
+        SELECT B.ID FROM Wygl_Equip_EquipClass B INNER JOIN cte ON B.ParentID = cte.ID
     )
     SELECT cte.ID INTO #Class FROM cte
     INSERT INTO #Class (ID) VALUES (@ClassID)

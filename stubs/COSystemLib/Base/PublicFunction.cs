@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Web;
 
 namespace COSystemLib.Base
@@ -51,15 +50,18 @@ namespace COSystemLib.Base
             return table;
         }
 
-        /// <summary>"Update table Set [k]=值,... Where ID=id"：值加引号（引号加倍），null 为 Null，GetDate() 之类的调用原样保留</summary>
+        /// <summary>"Update table Set [k]=值,... Where ID=id"：值加引号（引号加倍），值为 null 的项不更新，GetDate() 原样保留</summary>
         public static string GetUpdateSql(Hashtable values, string table, long id)
         {
             List<string> sets = new List<string>();
             foreach (DictionaryEntry entry in values)
             {
+                if (entry.Value == null)
+                {
+                    continue;
+                }
                 string text = Convert.ToString(entry.Value, CultureInfo.InvariantCulture);
-                string sql = entry.Value == null || entry.Value is DBNull ? "Null"
-                    : Regex.IsMatch(text, @"^\w+\(\)$") ? text
+                string sql = text.Equals("GetDate()", StringComparison.OrdinalIgnoreCase) ? text
                     : "'" + PublicFuction.CStrToSqlStr(text) + "'";
                 sets.Add("[" + entry.Key + "]=" + sql);
             }
