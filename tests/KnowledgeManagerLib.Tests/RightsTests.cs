@@ -85,7 +85,7 @@ namespace KnowledgeManagerLib.Tests
             Host.Reset();
             string k = Host.AddDocument("A", 6, 2).ToString();
             KnowledgeBrowseStat stat = new KnowledgeBrowseStat();
-            stat.read(k, "3");
+            Assert.Equal(100, stat.read(k, "3"));
             Assert.Equal(100, stat.read(k, "3"));
             stat.read(k, "4");
             Assert.Equal(1, Count("Knowledge_BrowseStat", "KnowledgeID=" + k + " AND UserID=3 AND ReadCount=2"));

@@ -203,11 +203,11 @@ namespace KnowledgeManagerLib
           ) A1 Where A1.KnowledgeID=A.KnowledgeID 
 ) 
 ";
-                if (userId != null)
-                {
-                    sql = sql + " AND A.userId = @OwnerID\n";
-                    pl.addParameter("@OwnerID", SqlDbType.VarChar, 50, userId);
-                }
+            }
+            if (userId != null)
+            {
+                sql = sql + " AND A.userId = @OwnerID\n";
+                pl.addParameter("@OwnerID", SqlDbType.VarChar, 50, userId);
             }
             if (dirId != null)
             {
@@ -582,7 +582,7 @@ From knowledge_document A
             COSystemLib.Base.ParameterList pl = COSystemLib.Base.PublicFunction.Hashtable2Pl(ht);
             string SQL = " select 1 from Knowledge_Document Where UserID != @UserID And ID IN(Select F1 From dbo.f_splitstr(@IDs,',')) ";
             COSystemLib.Base.ReturnCode rk = COSystemLib.DataSource.Query(SQL, pl, dt);
-            return (dt == null || dt.Rows.Count == 0);
+            return rk.Code > 0 && (dt == null || dt.Rows.Count == 0);
         }
         #endregion
 
