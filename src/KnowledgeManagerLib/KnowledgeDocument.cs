@@ -267,12 +267,12 @@ namespace KnowledgeManagerLib
                 }
             }
             ParameterList pl = COSystemLib.Base.PublicFunction.Hashtable2Pl(ht);
-            System.Data.DataSet resultTable = new System.Data.DataSet();
-            COSystemLib.DataSource.RunProc("HR_Knowledge_Query", pl, resultTable);
+            System.Data.DataSet resultSet = new System.Data.DataSet();
+            COSystemLib.DataSource.RunProc("HR_Knowledge_Query", pl, resultSet);
             return new KnowledgeManagerLib.Entity.DocumentList
             {
-                List = new COSystemLib.Base.NSList<KnowledgeManagerLib.Entity.DocumentEntity>(resultTable.Tables[0]),
-                Count = PublicFuction.CNullToInt(resultTable.Tables[1].Rows[0][0])
+                List = new COSystemLib.Base.NSList<KnowledgeManagerLib.Entity.DocumentEntity>(resultSet.Tables[0]),
+                Count = PublicFuction.CNullToInt(resultSet.Tables[1].Rows[0][0])
             };
         }
 
@@ -321,10 +321,10 @@ namespace KnowledgeManagerLib
                 }
             }
             ParameterList pl = COSystemLib.Base.PublicFunction.Hashtable2Pl(ht);
-            System.Data.DataSet resultTable = new System.Data.DataSet();
-            COSystemLib.DataSource.RunProc("HR_Knowledge_Query", pl, resultTable);
-            totalCount = PublicFuction.CNullToInt(resultTable.Tables[1].Rows[0][0]);
-            return resultTable.Tables[0];
+            System.Data.DataSet resultSet = new System.Data.DataSet();
+            COSystemLib.DataSource.RunProc("HR_Knowledge_Query", pl, resultSet);
+            totalCount = PublicFuction.CNullToInt(resultSet.Tables[1].Rows[0][0]);
+            return resultSet.Tables[0];
         }
 
         /// <summary>
@@ -434,7 +434,7 @@ Where D.KnowledgeID IN(
             userId, string condition)
         {
             System.Data.DataTable resultTable = new System.Data.DataTable();
-            System.Data.DataTable resultTablets = new System.Data.DataTable();
+            System.Data.DataTable dirRightTable = new System.Data.DataTable();
             string sql;
             if (!(dirId == null || dirId.Equals("")))
             {
@@ -442,12 +442,12 @@ Where D.KnowledgeID IN(
                 COSystemLib.Base.ParameterList rightList = new COSystemLib.Base.ParameterList();
                 rightList.addParameter("@DirID", SqlDbType.VarChar, 50, dirId);
                 rightList.addParameter("@UserID", SqlDbType.VarChar, 50, userId);
-                COSystemLib.DataSource.Query(sql, rightList, resultTablets);
+                COSystemLib.DataSource.Query(sql, rightList, dirRightTable);
             }
             COSystemLib.Base.ParameterList pl = new COSystemLib.Base.ParameterList();
             pl.addParameter("@UserID", SqlDbType.VarChar, 50, userId);
             sql = " select x.*,q.userName, \n case when isnull(w.readcount,0)>0 then '已阅读' when x.UserID=@UserID then '您创建' else '未阅读' end as isread, \n y.rights from knowledge_document x \n left join system_users q on x.userId=q.userId \n left join Knowledge_BrowseStat w on x.knowledgeid = w.knowledgeid and w.userid= @UserID \n";
-            if (!(resultTablets == null || resultTablets.Rows.Count <= 0))
+            if (!(dirRightTable == null || dirRightTable.Rows.Count <= 0))
             {
                 sql = sql + " Inner join ( \n select a.knowledgeId,isnull(d.id,@UserID) as userId ,isnull(d.rights,1) as rights from knowledge_document a \n left join Knowledge_UserRight d on a.knowledgeid = d.knowledgeid and d.id=@UserID \n where 1=1 ";
                 if (!(dirId == null || dirId.Equals("")))

@@ -23,26 +23,26 @@ namespace KnowledgeManagerLib
         public ReturnCode Insert(Hashtable ht, out Int64 id)
         {
             IDictionaryEnumerator Enumer = ht.GetEnumerator();
-            StringBuilder strb = new StringBuilder(), strb1 = new StringBuilder(), strb2 = new StringBuilder();
+            StringBuilder strb = new StringBuilder(), strbColumns = new StringBuilder(), strbValues = new StringBuilder();
 
             while (Enumer.MoveNext())
             {
-                strb1.Append("[" + PublicFuction.CStrToSqlStr(Enumer.Key.ToString()).Replace(" ", "") + "],");
+                strbColumns.Append("[" + PublicFuction.CStrToSqlStr(Enumer.Key.ToString()).Replace(" ", "") + "],");
                 if (!Enumer.Value.ToString().Equals(""))
-                    strb2.Append("'" + PublicFuction.CStrToSqlStr(Enumer.Value.ToString()) + "',");
+                    strbValues.Append("'" + PublicFuction.CStrToSqlStr(Enumer.Value.ToString()) + "',");
                 else
-                    strb2.Append("Null,");
+                    strbValues.Append("Null,");
             }
 
-            if (strb1.Length > 0)
+            if (strbColumns.Length > 0)
             {
                 strb.AppendLine("Insert into Knowledge_ProjectProductSales ");
                 strb.AppendLine("(");
-                strb.AppendLine(strb1.ToString().Substring(0, strb1.ToString().Length - 1));
+                strb.AppendLine(strbColumns.ToString().Substring(0, strbColumns.ToString().Length - 1));
                 strb.AppendLine(")");
                 strb.AppendLine("values");
                 strb.AppendLine("(");
-                strb.AppendLine(strb2.ToString().Substring(0, strb2.ToString().Length - 1));
+                strb.AppendLine(strbValues.ToString().Substring(0, strbValues.ToString().Length - 1));
                 strb.AppendLine(")");
                 strb.AppendLine("select SCOPE_IDENTITY()");
             }
