@@ -517,8 +517,7 @@ From knowledge_document A
  WHERE A.Id = @ID";
             COSystemLib.Base.ParameterList plist = new COSystemLib.Base.ParameterList();
             plist.addParameter("@ID", System.Data.SqlDbType.BigInt, 8, Id);            
-            COSystemLib.Base.ReturnCode rt = COSystemLib.DataSource.Query(strSql, plist, dataSet);
-            return rt;
+            return COSystemLib.DataSource.Query(strSql, plist, dataSet);
 
         }
 
@@ -614,7 +613,7 @@ From knowledge_document A
                 new FileUoload().Upload(fileId, FileUoload.FILEMODULESOURCE.知识库文档);
             }
             outFileId = -1;
-            base.Parameters.addParameter("@knowledgeId", PublicFuction.CNullToStr(documentId).ToString());
+            base.Parameters.addParameter("@knowledgeId", PublicFuction.CNullToStr(documentId));
             base.Parameters.addParameter("@knowledgeCode", knowledgeCode);
             base.Parameters.addParameter("@knowledgeCatalog", catalog);
             base.Parameters.addParameter("@title", title);
@@ -633,9 +632,8 @@ From knowledge_document A
             base.Parameters.addParameter("@typeId", typeId);
             base.Parameters.addParameter("@reply", "0");
             base.Parameters.addParameter("@createDate", System.DateTime.Now.ToString());
-            base.Parameters.addParameter("@fileID", PublicFuction.CNullToStr(fileId).ToString());
-            long rs = 0;
-            rs = base.submit(BusinessBase.OperatorType.INSERT);
+            base.Parameters.addParameter("@fileID", PublicFuction.CNullToStr(fileId));
+            long rs = base.submit(BusinessBase.OperatorType.INSERT);
             if (rs >= 0)
             {
                 outFileId = fileId;
@@ -679,7 +677,7 @@ From knowledge_document A
                 new FileUoload().Upload(fileId, FileUoload.FILEMODULESOURCE.知识库文档);
             }
             outFileId = -1;
-            base.Parameters.addParameter("@knowledgeId", PublicFuction.CNullToStr(documentId).ToString());
+            base.Parameters.addParameter("@knowledgeId", PublicFuction.CNullToStr(documentId));
             base.Parameters.addParameter("@knowledgeCode", knowledgeCode);
             base.Parameters.addParameter("@knowledgeCatalog", catalog);
             base.Parameters.addParameter("@title", title);
@@ -699,7 +697,7 @@ From knowledge_document A
             base.Parameters.addParameter("@reply", "0");
             base.Parameters.addParameter("@precinctid", precinctid.ToString());
             base.Parameters.addParameter("@createDate", System.DateTime.Now.ToString());
-            base.Parameters.addParameter("@fileID", PublicFuction.CNullToStr(fileId).ToString());
+            base.Parameters.addParameter("@fileID", PublicFuction.CNullToStr(fileId));
             if (PublicFuction.CNullToStr(effectiveBeginDate) != "")
             {
                 base.Parameters.addParameter("@effectiveBeginDate", effectiveBeginDate);
@@ -711,8 +709,7 @@ From knowledge_document A
             if (PublicFuction.CNullToInt(isEffective) == 1) knowledgeStatus = "1";
             base.Parameters.addParameter("@knowledgeStatus", knowledgeStatus);
             base.Parameters.addParameter("@isEffective", isEffective);
-            long rs = 0;
-            rs = base.submit(BusinessBase.OperatorType.INSERT);
+            long rs = base.submit(BusinessBase.OperatorType.INSERT);
             if (rs >= 0)
             {
                 outFileId = fileId;
@@ -744,7 +741,7 @@ From knowledge_document A
                 new FileUoload().Upload(knowledgeDocument.FileId, FileUoload.FILEMODULESOURCE.知识库文档);
             }
             outFileId = -1;
-            base.Parameters.addParameter("@knowledgeId", PublicFuction.CNullToStr(documentId).ToString());
+            base.Parameters.addParameter("@knowledgeId", PublicFuction.CNullToStr(documentId));
             base.Parameters.addParameter("@knowledgeCode", knowledgeDocument.KnowledgeCode);
             base.Parameters.addParameter("@knowledgeCatalog", knowledgeDocument.Catalog);
             base.Parameters.addParameter("@title", knowledgeDocument.Title);
@@ -764,7 +761,7 @@ From knowledge_document A
             base.Parameters.addParameter("@reply", "0");
             base.Parameters.addParameter("@precinctid", knowledgeDocument.Precinctid.ToString());
             base.Parameters.addParameter("@createDate", System.DateTime.Now.ToString());
-            base.Parameters.addParameter("@fileID", PublicFuction.CNullToStr(knowledgeDocument.FileId).ToString());
+            base.Parameters.addParameter("@fileID", PublicFuction.CNullToStr(knowledgeDocument.FileId));
             if (PublicFuction.CNullToStr(knowledgeDocument.EffectiveBeginDate) != "")
             {
                 base.Parameters.addParameter("@effectiveBeginDate", knowledgeDocument.EffectiveBeginDate);
@@ -783,8 +780,7 @@ From knowledge_document A
             {
                 base.Parameters.addParameter("@Summary", System.Data.SqlDbType.NVarChar, 0, knowledgeDocument.Summary);
             }
-            long rs = 0;
-            rs = base.submit(BusinessBase.OperatorType.INSERT);
+            long rs = base.submit(BusinessBase.OperatorType.INSERT);
             if (rs >= 0)
             {
                 outFileId = knowledgeDocument.FileId;
@@ -817,7 +813,7 @@ From knowledge_document A
             long documentId = getMaxBusinessId() + 1;
             long fileId = new SystemFile().getFileId();
             outFileId = -1;
-            base.Parameters.addParameter("@knowledgeId", PublicFuction.CNullToStr(documentId).ToString());
+            base.Parameters.addParameter("@knowledgeId", PublicFuction.CNullToStr(documentId));
             base.Parameters.addParameter("@knowledgeCode", knowledgeCode);
             base.Parameters.addParameter("@knowledgeCatalog", catalog);
             base.Parameters.addParameter("@title", title);
@@ -838,9 +834,8 @@ From knowledge_document A
             base.Parameters.addParameter("@reply", "0");
 
             base.Parameters.addParameter("@createDate", System.DateTime.Now.ToString());
-            base.Parameters.addParameter("@fileID", PublicFuction.CNullToStr(fileId).ToString());
-            long rs = 0;
-            rs = base.submit(BusinessBase.OperatorType.INSERT);
+            base.Parameters.addParameter("@fileID", PublicFuction.CNullToStr(fileId));
+            long rs = base.submit(BusinessBase.OperatorType.INSERT);
             if (rs >= 0)
             {
                 outFileId = fileId;
@@ -877,7 +872,7 @@ From knowledge_document A
             {
                 long documentId = getMaxBusinessId() + 1;
 
-                base.Parameters.addParameter("@knowledgeId", PublicFuction.CNullToStr(documentId).ToString());
+                base.Parameters.addParameter("@knowledgeId", PublicFuction.CNullToStr(documentId));
                 base.Parameters.addParameter("@knowledgeCode", knowledgeCode);
                 base.Parameters.addParameter("@knowledgeCatalog", catalog);
                 base.Parameters.addParameter("@title", title);
@@ -899,8 +894,7 @@ From knowledge_document A
             ht.Add("@UserID", COSystemLib.Ado.SystemUsers.UserID);
             COSystemLib.Base.ParameterList pl = COSystemLib.Base.PublicFunction.Hashtable2Pl(ht);
             string Sql = " Update Knowledge_Document Set IsDel=1,DelUserID=@UserID,DelTime=GetDate() Where ID IN(Select F1 From dbo.f_splitstr(@ID,',')) ";
-            COSystemLib.Base.ReturnCode rk = COSystemLib.DataSource.Execute(Sql, pl);
-            return rk;
+            return COSystemLib.DataSource.Execute(Sql, pl);
         }
         /// <summary>
         /// 删除知识文档
@@ -972,9 +966,7 @@ From knowledge_document A
             ht["NoticeUserID"] = ht["NoticeUserID"] == null ? null : COSystemLib.Base.PublicFunction.UntrustedInput2Str(ht["NoticeUserID"].ToString());
             ht["NoticeUserName"] = ht["NoticeUserName"] == null ? null : COSystemLib.Base.PublicFunction.UntrustedInput2Str(ht["NoticeUserName"].ToString());
             ht.Add("UpdateDate", "GetDate()");
-            StringBuilder strSql = new StringBuilder();
-            strSql.Append(COSystemLib.Base.PublicFunction.GetUpdateSql(ht, "Knowledge_Document", ID));
-            return COSystemLib.DataSource.Execute(strSql.ToString(), null);
+            return COSystemLib.DataSource.Execute(COSystemLib.Base.PublicFunction.GetUpdateSql(ht, "Knowledge_Document", ID), null);
 
         }
         /// <summary>
@@ -1028,7 +1020,6 @@ From knowledge_document A
             pl.addParameter("@PageSize", SqlDbType.Int, 4, pageSize);
             pl.addParameter("@CurrentPage", SqlDbType.Int, 4, currentPage);
             pl.addParameter("@Condition", SqlDbType.VarChar, 8000, condition);
-            System.Data.DataTable resultTable = new System.Data.DataTable();
             //执行存储过程
             System.Data.DataSet resultds = new System.Data.DataSet();
             COSystemLib.DataSource.RunProc("System_GetSubDirctoryAndMyDocument", pl, resultds);
@@ -1056,7 +1047,6 @@ From knowledge_document A
             pl.addParameter("@PageSize", SqlDbType.Int, 4, pageSize);
             pl.addParameter("@CurrentPage", SqlDbType.Int, 4, currentPage);
             pl.addParameter("@Condition", SqlDbType.VarChar, 8000, condition);
-            System.Data.DataTable resultTable = new System.Data.DataTable();
             //执行存储过程
             System.Data.DataSet dataset = new System.Data.DataSet();
             COSystemLib.DataSource.RunProc("System_GetSubDirctoryAndViewDocument", pl, dataset);

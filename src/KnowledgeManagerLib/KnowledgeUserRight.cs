@@ -150,7 +150,7 @@ namespace KnowledgeManagerLib
             ParameterList parList = new ParameterList();
             parList.addParameter("@DirID", SqlDbType.BigInt, 0, (object)DirID ?? DBNull.Value);
             DataTable dt = new DataTable();
-            ReturnCode error = DataSource.Query(sql, parList, dt);
+            DataSource.Query(sql, parList, dt);
             parList.clareParameters();
             return dt;
         }
@@ -174,7 +174,7 @@ namespace KnowledgeManagerLib
             ParameterList parList = new ParameterList();
             parList.addParameter("@UserID", SqlDbType.Int, 0, HttpContext.Current.Session["UserID"].ToString());
             DataTable dt = new DataTable();
-            ReturnCode error = DataSource.Query(sql, parList, dt);
+            DataSource.Query(sql, parList, dt);
             parList.clareParameters();
             return dt;
         }
@@ -193,7 +193,7 @@ namespace KnowledgeManagerLib
                 parList.addParameter("@KnowledgeID", SqlDbType.VarChar, 50, knowledgeId);
             }
             DataTable dt = new DataTable();
-            ReturnCode error = DataSource.Query(sql, parList, dt);
+            DataSource.Query(sql, parList, dt);
             parList.clareParameters();
             return dt;
         }
@@ -204,7 +204,6 @@ namespace KnowledgeManagerLib
         /// <param name="UserPower"></param>
         public ReturnCode Add(long KonwledgeID, string UserPower)
         {
-            ReturnCode err = new ReturnCode();
             //解析查询的权限
             string[] UserPowerArray = UserPower.Split(PublicFunction.ars);
             StringBuilder Sql = new StringBuilder();
@@ -229,7 +228,7 @@ namespace KnowledgeManagerLib
             {
                 return DataSource.Execute(Sql.ToString(), parList);
             }
-            return err;
+            return new ReturnCode();
         }
 
         /// <summary>

@@ -84,10 +84,7 @@ namespace KnowledgeManagerLib
                 strb.AppendLine(" where ID=" + id);
             }
 
-            ReturnCode rc = new ReturnCode();
-            rc = DataSource.Execute(strb.ToString());
-
-            return rc;
+            return DataSource.Execute(strb.ToString());
         }
 
         /// <summary>
@@ -97,13 +94,9 @@ namespace KnowledgeManagerLib
         /// <returns></returns>
         public ReturnCode Delete(string ids)
         {
-            ReturnCode rc = new ReturnCode();
-
-            rc = DataSource.Execute("Delete from Knowledge_ProjectProductSales where ProjectProductID IN (" + ids + ")"
+            return DataSource.Execute("Delete from Knowledge_ProjectProductSales where ProjectProductID IN (" + ids + ")"
                                   + "    Delete from Knowledge_ProjectProductProgress where ProjectProductID in(" + ids + ")"
                                   + "  Delete from Knowledge_ProjectProduct where id in(" + ids + ") ");
-
-            return rc;
         }
 
 
@@ -114,12 +107,9 @@ namespace KnowledgeManagerLib
         /// <returns></returns>
         public ReturnCode Delete(long id)
         {
-            ReturnCode rc = new ReturnCode();
-            rc = DataSource.Execute("Delete from Knowledge_ProjectProductSales where ProjectProductID IN (" + id + ")"
+            return DataSource.Execute("Delete from Knowledge_ProjectProductSales where ProjectProductID IN (" + id + ")"
                                   + "   Delete from Knowledge_ProjectProductProgress where ProjectProductID IN (" + id + ")"
                                   + "  Delete from Knowledge_ProjectProduct where id =" + id);
-
-            return rc;
         }
 
 
@@ -313,14 +303,10 @@ namespace KnowledgeManagerLib
         /// <returns></returns>
         public ReturnCode SaveSales(long projectProductID, string projectProductSalesSaveStr)
         {
-            ReturnCode rc = new ReturnCode();
-
             ParameterList pl = new ParameterList();
             pl.addParameter("@ProjectProductID", SqlDbType.BigInt, 8, projectProductID);
             pl.addParameter("@ProjectProductSalesSaveStr", SqlDbType.NVarChar, -1, projectProductSalesSaveStr);
-            rc = DataSource.RunProc("Knowledge_ProjectProductSalesUpdate", pl);
-
-            return rc;
+            return DataSource.RunProc("Knowledge_ProjectProductSalesUpdate", pl);
         }
 
         /// <summary>
@@ -331,14 +317,10 @@ namespace KnowledgeManagerLib
         /// <returns></returns>
         public ReturnCode SaveProgress(long projectProductID, string projectProgressSaveStr)
         {
-            ReturnCode rc = new ReturnCode();
-
             ParameterList pl = new ParameterList();
             pl.addParameter("@ProjectProductID", SqlDbType.BigInt, 8, projectProductID);
             pl.addParameter("@ProjectProgressSaveStr", SqlDbType.NVarChar, -1, projectProgressSaveStr);
-            rc = DataSource.RunProc("Knowledge_ProjectProgressUpdate", pl);
-
-            return rc;
+            return DataSource.RunProc("Knowledge_ProjectProgressUpdate", pl);
         }
 
 
@@ -421,9 +403,7 @@ namespace KnowledgeManagerLib
             ParameterList pl = new ParameterList();
             pl.addParameter("@LatLng", SqlDbType.NVarChar, -1, latlng ?? string.Empty);
             pl.addParameter("@ProjectHouseID", SqlDbType.NVarChar, -1, ProjectHouseID ?? string.Empty);
-            ReturnCode rc = new ReturnCode();
-            rc = DataSource.Execute(strUpdate, pl);
-            return rc;
+            return DataSource.Execute(strUpdate, pl);
         }
 
         public DataTable GetKngProjectProductInfo(string ProjectHouseID)
@@ -481,10 +461,7 @@ namespace KnowledgeManagerLib
                 strb.AppendLine("update System_File set FileName=@FileName" + i + ",OrderNo=@OrderNo" + i + " where ID=@ID" + i);
             }
 
-            ReturnCode rc = new ReturnCode();
-            rc = DataSource.Execute(strb.ToString(), pl);
-
-            return rc;
+            return DataSource.Execute(strb.ToString(), pl);
         }
     }
 }

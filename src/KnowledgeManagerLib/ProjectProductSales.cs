@@ -84,10 +84,7 @@ namespace KnowledgeManagerLib
                 strb.AppendLine(" where ID=" + id);
             }
 
-            ReturnCode rc = new ReturnCode();
-            rc = DataSource.Execute(strb.ToString());
-
-            return rc;
+            return DataSource.Execute(strb.ToString());
         }
 
         /// <summary>
@@ -97,11 +94,7 @@ namespace KnowledgeManagerLib
         /// <returns></returns>
         public ReturnCode Delete(string ids)
         {
-            ReturnCode rc = new ReturnCode();
-
-            rc = DataSource.Execute("Delete from Knowledge_ProjectProductSales where id in(" + ids + ")");
-
-            return rc;
+            return DataSource.Execute("Delete from Knowledge_ProjectProductSales where id in(" + ids + ")");
         }
 
 
@@ -112,10 +105,7 @@ namespace KnowledgeManagerLib
         /// <returns></returns>
         public ReturnCode Delete(long id)
         {
-            ReturnCode rc = new ReturnCode();
-            rc = DataSource.Execute("Delete from Knowledge_ProjectProductSales where id =" + id);
-
-            return rc;
+            return DataSource.Execute("Delete from Knowledge_ProjectProductSales where id =" + id);
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace KnowledgeManagerLib
             COSystemLib.Base.ParameterList parameters = new COSystemLib.Base.ParameterList();
 
             parameters.addParameter("@ID", SqlDbType.BigInt, 0, ID);
-            COSystemLib.Base.ReturnCode result = DataSource.RunProc("Wygl_Build_Build_GetByQueryCatalogPermissionRight", parameters, dt);
+            DataSource.RunProc("Wygl_Build_Build_GetByQueryCatalogPermissionRight", parameters, dt);
 
 
             return dt;
@@ -78,7 +78,7 @@ namespace KnowledgeManagerLib
             DataTable dt = new DataTable();
             COSystemLib.Base.ParameterList parameters = new COSystemLib.Base.ParameterList();
 
-            parameters.addParameter("@ClassID", SqlDbType.BigInt, 0, classID); ;
+            parameters.addParameter("@ClassID", SqlDbType.BigInt, 0, classID);
             parameters.addParameter("@PermissionIDs", SqlDbType.VarChar, 2000, permissionIDs);
             parameters.addParameter("@PermissionType", SqlDbType.Int, 0, permissionType);
             parameters.addParameter("@UserID", SqlDbType.BigInt, 0, SystemUsers.UserID);

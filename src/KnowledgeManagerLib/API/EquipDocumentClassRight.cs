@@ -28,7 +28,7 @@ namespace KnowledgeManagerLib
             COSystemLib.Base.ParameterList parameters = new COSystemLib.Base.ParameterList();
 
             parameters.addParameter("@ID", SqlDbType.BigInt, 0, ID);
-            COSystemLib.Base.ReturnCode result = DataSource.RunProc("Wygl_Equip_Equip_GetByQueryCatalogDocumentRight", parameters, dt);
+            DataSource.RunProc("Wygl_Equip_Equip_GetByQueryCatalogDocumentRight", parameters, dt);
       
             return dt;
         }
@@ -62,7 +62,7 @@ namespace KnowledgeManagerLib
             parameters.addParameter("@strWhere", SqlDbType.VarChar, 2000, strWhere);
             parameters.addParameter("@DocumentType", SqlDbType.Int, 0, documentType);
             parameters.addParameter("@UserID", SqlDbType.BigInt, 0, SystemUsers.UserID);
-            COSystemLib.Base.ReturnCode result = DataSource.RunProc("Wygl_Equip_Equip_GetByQueryChoiceDocument", parameters, dt);
+            DataSource.RunProc("Wygl_Equip_Equip_GetByQueryChoiceDocument", parameters, dt);
  
             return dt;
 
@@ -80,7 +80,7 @@ namespace KnowledgeManagerLib
             DataTable dt = new DataTable();
             COSystemLib.Base.ParameterList parameters = new COSystemLib.Base.ParameterList();
 
-            parameters.addParameter("@ClassID", SqlDbType.BigInt, 0, classID); ;
+            parameters.addParameter("@ClassID", SqlDbType.BigInt, 0, classID);
             parameters.addParameter("@DocumentIDs", SqlDbType.VarChar, 2000, documentIDs);
             parameters.addParameter("@DocumentType", SqlDbType.Int, 0, documentType);
             parameters.addParameter("@UserID", SqlDbType.BigInt, 0, SystemUsers.UserID);

@@ -46,7 +46,7 @@ namespace KnowledgeManagerLib.Entity
 
         public string Summary
         {
-            get { return System.Text.RegularExpressions.Regex.Replace(Content, "<[^>]*>", ""); ; }
+            get { return System.Text.RegularExpressions.Regex.Replace(Content, "<[^>]*>", ""); }
             
         }
 
