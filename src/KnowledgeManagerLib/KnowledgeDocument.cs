@@ -507,7 +507,7 @@ Where D.KnowledgeID IN(
         {
             string strSql = @"SELECT 
 A.*, case when a.KnowledgeStatus=1 then '有效' when a.KnowledgeStatus=2 then '无效'   
- when a.KnowledgeStatus=2 then '无效' when a.KnowledgeStatus=2 then '无效' else '' end as KnowledgeStatusName ,    
+ else '' end as KnowledgeStatusName ,    
  case when a.IsEffective=1 then '永久有效' else '' end as IsEffectiveName,  C.Type,C.AncestorName,B.UserName,H.ResName,z.UserName as UpdateUserName 
 From knowledge_document A
  LEFT JOIN System_Users B ON A.userId = B.userId 
