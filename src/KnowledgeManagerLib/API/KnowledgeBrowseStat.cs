@@ -24,9 +24,9 @@ namespace KnowledgeManagerLib
         /// </summary>
         public int read(string konwledgeId, string userId)
         {
-            string cmdText = " DECLARE @all int,@count int,@reply int \n DECLARE @returncode int \n DECLARE @konwledgeId bigint \n DECLARE @userId bigint \n SELECT @konwledgeId = "
+            string cmdText = " DECLARE @all int \n DECLARE @returncode int \n DECLARE @konwledgeId bigint \n DECLARE @userId bigint \n SELECT @konwledgeId = "
                 + SqlIdList.Clean(konwledgeId) + ",@userId = " + SqlIdList.Clean(userId) + ",@returncode = -1000\n " +
-                " select @reply=reply from Knowledge_Document where knowledgeid=@konwledgeId \n select @all=count(*) from Knowledge_BrowseStat where knowledgeid=@konwledgeId and userid=@userId \n select @count=readcount from Knowledge_BrowseStat where knowledgeid=@konwledgeId and userid=@userId \n" +
+                " select @all=count(*) from Knowledge_BrowseStat where knowledgeid=@konwledgeId and userid=@userId \n" +
                 " if(@all=0) begin \n insert into Knowledge_BrowseStat(KnowledgeID,UserID,ReadCount) values(@konwledgeId,@userId,1) \n SELECT @returncode=100 \n end" +
                 " ELSE begin \n update Knowledge_BrowseStat set readcount = readcount+1 where knowledgeid= @konwledgeId and userid=@userId \n SELECT @returncode=100 \n end" +
                 " \n update Knowledge_Document set reply = reply+1 where knowledgeid= @konwledgeId \n SELECT returncode=@returncode";
